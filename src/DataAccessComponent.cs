@@ -259,11 +259,11 @@ namespace DAC
 			}
 			catch(System.Exception e)
 			{
-				// The rollback is attempted before rethrowing the original error. An
-				// OleDbException from the rollback is rethrown only while the transaction still
-				// has a connection; otherwise it is dropped and the original exception is
-				// rethrown.
-				try{tr.Rollback();}
+				// The rollback is attempted before rethrowing the original error, only on a
+				// transaction that is begun and not yet ended. An OleDbException from the rollback
+				// is rethrown only while the transaction still has a connection; otherwise it is
+				// dropped and the original exception is rethrown.
+				try{if(tr!=null && tr.Connection!=null){tr.Rollback();}}
 					catch(OleDbException ex)
 				{	if(tr.Connection!=null){throw ex;}}
 				catch(System.Exception ex){throw ex;}
@@ -330,7 +330,11 @@ namespace DAC
 			// CommandBehavior.CloseConnection hands the connection to the reader, so the caller
 			// must close or dispose the reader to release it; the connection stays open until
 			// then.
-			OleDbDataReader dr=cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			// If the command throws, the connection is closed and the flag cleared before the error
+			// goes on.
+			OleDbDataReader dr;
+			try{dr=cmd.ExecuteReader(CommandBehavior.CloseConnection);}
+			catch{CloseConnection(); throw;}
 
 			// The flag is cleared while the reader still holds the connection open, so the next
 			// OpenConnection builds a new connection instead of reusing this busy one.
@@ -402,11 +406,9 @@ namespace DAC
 			da.SelectCommand=cmd;
 			DataTable dt = new DataTable();
 			// Fill runs the select on the connection that is already open, and the connection is
-			// closed right after.
-			da.Fill(dt);
-			// If Fill throws, this line is skipped and the connection stays open with the flag
-			// still set.
-			CloseConnection();
+			// closed right after, even when Fill throws.
+			try{da.Fill(dt);}
+			finally{CloseConnection();}
 			return dt;
 		}//EOM
 
@@ -472,8 +474,8 @@ namespace DAC
 			OleDbDataAdapter da = new OleDbDataAdapter();
 			da.SelectCommand=cmd;
 			DataSet ds = new DataSet();
-			da.Fill(ds);
-			CloseConnection();
+			try{da.Fill(ds);}
+			finally{CloseConnection();}
 			return ds;
 		}//EOM
 
@@ -542,12 +544,9 @@ namespace DAC
 				// ExecuteNonQuery returns the number of rows affected, so a statement that affects
 				// no rows returns false even when it succeeds.
 				iResult=cmd.ExecuteNonQuery();
-
-				// If the command throws, this is skipped, so the connection stays open and the
-				// flag stays set.
-				CloseConnection();
 			}
 			catch(System.Exception e){throw e;}
+			finally{CloseConnection();}
 			return iResult>0;
 		}//EOM
 
@@ -611,9 +610,9 @@ namespace DAC
 
 			// ExecuteScalar returns the first column of the first row, null when there are no
 			// rows, and DBNull when that value is null in the database.
-			object result=cmd.ExecuteScalar();
-
-			CloseConnection();
+			object result;
+			try{result=cmd.ExecuteScalar();}
+			finally{CloseConnection();}
 			return result;
 		}//EOM
 

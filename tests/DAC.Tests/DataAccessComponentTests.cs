@@ -128,6 +128,9 @@ namespace DAC.Tests
 			Insert(1, 2);
 			Assert.Equal("N1;N2;", Names(objDAC.ReadSQL("SELECT name FROM dac_test WHERE id>=? ORDER BY id", P(1))));
 			Assert.Equal("N2;", Names(objDAC.ReadSP("dac_test_from", P(2))));
+			// A failed read leaves the next call a working connection
+			Assert.Throws<OleDbException>(() => objDAC.ReadSQL("SELECT * FROM no_table", null));
+			Assert.Equal("N1", Name(1));
 		}
 
 		[Fact]
