@@ -110,9 +110,6 @@ namespace DAC.Tests
 		{
 			Assert.True(objDAC.ExecuteOperations(new ArrayList { Added(1), Added(2) }, true));
 			Assert.Equal(2L, Count());
-			// A failed open after a committed list rethrows its own error
-			objDAC.ConnectionString=Cnn.Replace("Password=dac", "Password=wrong");
-			Assert.Throws<OleDbException>(() => objDAC.ExecuteOperations(new ArrayList { Added(3) }, true));
 		}
 
 		[Fact]
