@@ -324,7 +324,7 @@ namespace DAC
 					cmd.Parameters.Add(spParam);
 				}
 			}
-			cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;;
+			cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;
 			cmd.CommandText=sql_OR_spName;
 
 			// CommandBehavior.CloseConnection hands the connection to the reader, so the caller
@@ -399,7 +399,7 @@ namespace DAC
 					cmd.Parameters.Add(spParam);
 				}
 			}
-			cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;;
+			cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;
 			cmd.CommandText=sql_OR_spName;
 
 			OleDbDataAdapter da = new OleDbDataAdapter();
@@ -468,7 +468,7 @@ namespace DAC
 					cmd.Parameters.Add(spParam);
 				}
 			}
-			cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;;
+			cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;
 			cmd.CommandText=sql_OR_spName;
 
 			OleDbDataAdapter da = new OleDbDataAdapter();
@@ -538,7 +538,7 @@ namespace DAC
 						cmd.Parameters.Add(spParam);
 					}
 				}
-				cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;;
+				cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;
 				cmd.CommandText=sql_OR_spName;
 
 				// ExecuteNonQuery returns the number of rows affected, so a statement that affects
@@ -605,7 +605,7 @@ namespace DAC
 					cmd.Parameters.Add(spParam);
 				}
 			}
-			cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;;
+			cmd.CommandType= (bIsSP==true)?CommandType.StoredProcedure:CommandType.Text;
 			cmd.CommandText=sql_OR_spName;
 
 			// ExecuteScalar returns the first column of the first row, null when there are no
